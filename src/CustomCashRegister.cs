@@ -705,7 +705,7 @@ namespace Brarovo.Front.Api.PrinterCustom
         /// <returns>Параметры драйвера.</returns>
         public CashRegisterDriverParameters GetCashRegisterDriverParameters()
         {
-            List<CustomDriverParameter> driverParameterList = CustomDriverParameters.CustomDriverParameterList;
+            List<CustomDriverParameter> driverParameterList = CustomDriverParameters.CustomDriverParameterList.ToList();
             CustomDriverParameter driverParameter_isCancellationSupported =
             CustomDriverParameters.CustomDriverParameterList.FirstOrDefault(cnl => cnl.Name.Equals("IsCancellationSupported"));
             // If a parameter is absent, cancellation is unsupported and cash is zeroed on close.

@@ -2,13 +2,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
-[assembly: AssemblyTitle("Brarovo.Front.Api.PrinterCustom")]
-[assembly: AssemblyDescription("")]
 [assembly: AssemblyConfiguration("Release")]
-[assembly: AssemblyCulture("")]
-
-[assembly: ComVisible(false)]
-[assembly: Guid("0412CCAF-B29F-4123-AAA7-892C38759A1F")]
 
 [assembly: AssemblyVersionAttribute("3.0.7.3914")]
 [assembly: AssemblyFileVersionAttribute("3.0.7.3914")]

@@ -64,7 +64,7 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
 
 				if (chequeTask.CreditSum > decimal.Zero)
 				{
-					amountPaymentType3 = chequeTask.CreditSum;
+					amountPaymentType4 = chequeTask.CreditSum;
 				}
 
 				// All card payments are summed into one tender. Like the other tenders, it is sent
@@ -364,7 +364,7 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
 								// Найдено "###"
 								if (goods.Ffd12.MarkingCode.Contains("###"))
 								{
-									Extensions.GetMarkingDataExtension.MKData mKData = Extensions.GetMarkingDataExtension.GetMarkingData(goods.Ffd12.MarkingCode);
+									GetMarkingDataExtension.MKData mKData = GetMarkingDataExtension.GetMarkingData(goods.Ffd12.MarkingCode);
 									markingCodeN = mKData.tag2000;
 									PluginContext.Log.InfoFormat($"Tag 2000: [" + markingCodeN + "]");
 									// In this branch the tag-622 flag is set for any tagged code.
@@ -635,8 +635,8 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
 									//Если есть ### - тлв-формат
 									if (goods.Ffd12.MarkingCode.Contains("###"))
 									{
-										Extensions.GetMarkingDataExtension.MKData mKData =
-											Extensions.GetMarkingDataExtension.GetMarkingData(goods.Ffd12.MarkingCode);
+										GetMarkingDataExtension.MKData mKData =
+											GetMarkingDataExtension.GetMarkingData(goods.Ffd12.MarkingCode);
 										markingCodeN = mKData.tag2000;
 										PluginContext.Log.InfoFormat($"Tag 2000: [" + markingCodeN + "]");
 										// The tag-622 flag is set only when the tagged data begins

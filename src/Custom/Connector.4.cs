@@ -64,15 +64,15 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
             if (result.ErrorCode == 0 && result.ChangeAmount < 0L)
             {
                 PluginContext.Log.Warn(string.Format("Check closing error. The amount on the check exceeds the amount paid. Payment required: {0}", Math.Abs(result.ChangeAmount)));
-                ChequeCancelationCommand(autoCancel: true, "CloseFiscalChequeCommand2");
+                ChequeCancelationCommand(woError: true, "CloseFiscalChequeCommand2");
                 // ChangeAmount / 100 is integer division on kopecks, so the ruble figure in the
                 // message drops the kopecks: -15050 is shown as 150.
                 throw new CustomException(string.Format("Сумма фискального чека больше чем оплаченная сумма. \n\rНеобходимо внести: {0} руб.", Math.Abs(result.ChangeAmount / 100)), "CloseFiscalChequeCommand2", "F:\\BuildAgent\\work\\4348d048327dc4e2\\Brarovo.Front.Api.CustomPlugin\\Custom\\Methods\\CustomCommands\\FiscalCommands\\CloseFiscalChequeCommand.cs", 155);
             }
             // Any other printer error also cancels the receipt before throwing, leaving the device
             // free for the next document.
-            ChequeCancelationCommand(autoCancel: true, "CloseFiscalChequeCommand2");
-            throw new CustomException(result, showMessage: true, "CloseFiscalChequeCommand2", "F:\\BuildAgent\\work\\4348d048327dc4e2\\Brarovo.Front.Api.CustomPlugin\\Custom\\Methods\\CustomCommands\\FiscalCommands\\CloseFiscalChequeCommand.cs", 162);
+            ChequeCancelationCommand(woError: true, "CloseFiscalChequeCommand2");
+            throw new CustomException(result, writeLog: true, "CloseFiscalChequeCommand2", "F:\\BuildAgent\\work\\4348d048327dc4e2\\Brarovo.Front.Api.CustomPlugin\\Custom\\Methods\\CustomCommands\\FiscalCommands\\CloseFiscalChequeCommand.cs", 162);
         }
 
         public bool ConfirmMKCodeCommand(string operatorPassword, MCConfirmationEnum mCConfirmationEnum)
@@ -86,7 +86,7 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
                 return true;
             }
             PluginContext.Log.Info("MK Code Confirm Error!");
-            throw new CustomException(aPIBaseResponse, showMessage: true, "ConfirmMKCodeCommand", "F:\\BuildAgent\\work\\4348d048327dc4e2\\Brarovo.Front.Api.CustomPlugin\\Custom\\Methods\\CustomCommands\\FiscalCommands\\ConfirmMKCodeCommand.cs", 27);
+            throw new CustomException(aPIBaseResponse, writeLog: true, "ConfirmMKCodeCommand", "F:\\BuildAgent\\work\\4348d048327dc4e2\\Brarovo.Front.Api.CustomPlugin\\Custom\\Methods\\CustomCommands\\FiscalCommands\\ConfirmMKCodeCommand.cs", 27);
         }
         public CashRegisterResult CorrectionCommand(Ffd11CorrectionTask correctionTask)
         {
@@ -416,15 +416,15 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
                         // CloseFiscalChequeCommand instead.
                         return CloseFiscalChequeCommand2(closeData);
                     }
-                    throw new CustomException(aPIBaseResponse, showMessage: true, "CorrectionCommand", "F:\\BuildAgent\\work\\4348d048327dc4e2\\Brarovo.Front.Api.CustomPlugin\\Custom\\Methods\\CustomCommands\\FiscalCommands\\CorrectionCommand.cs", 546);
+                    throw new CustomException(aPIBaseResponse, writeLog: true, "CorrectionCommand", "F:\\BuildAgent\\work\\4348d048327dc4e2\\Brarovo.Front.Api.CustomPlugin\\Custom\\Methods\\CustomCommands\\FiscalCommands\\CorrectionCommand.cs", 546);
                 }
                 if (ffdStatus == 1)
                 {
-                    ChequeCancelationCommand(autoCancel: true, "CorrectionCommand");
+                    ChequeCancelationCommand(woError: true, "CorrectionCommand");
                 }
                 else
                 {
-                    CloseNonFiscalDocumentCommand(autoClose: true);
+                    CloseNonFiscalDocumentCommand(woError: true);
                 }
                 // Recursive retry: if the cancel or close above leaves a document open, this
                 // recursion has no bound.

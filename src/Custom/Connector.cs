@@ -5,10 +5,10 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
     using System.Reflection;
     using System.Xml.Linq;
 
-    using Custom.Fiscal.RUSProtocolAPI;
-    using Custom.Fiscal.RUSProtocolAPI.Comunication;
-    using Custom.Fiscal.RUSProtocolAPI.CustomRU;
-    using Custom.Fiscal.RUSProtocolAPI.Enums;
+    using global::Custom.Fiscal.RUSProtocolAPI;
+    using global::Custom.Fiscal.RUSProtocolAPI.Comunication;
+    using global::Custom.Fiscal.RUSProtocolAPI.CustomRU;
+    using global::Custom.Fiscal.RUSProtocolAPI.Enums;
 
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
@@ -18,7 +18,6 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
     using Brarovo.Front.Api.Data.Device.Settings;
     using Brarovo.Front.Api.Data.Device.Tasks;
     using Brarovo.Front.Api.Data.Print;
-    using Brarovo.Front.Api.PrinterCustom.Custom.ReceiptProperties;
 
     internal sealed partial class Connector : MarshalByRefObject, IDisposable
     {
@@ -143,14 +142,13 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
                 // empty or non-numeric port value fails later in int.Parse in the constructor.
                 ipAddress = customSettings.IpAddressPrinterStringSetting != null ? customSettings.IpAddressPrinterStringSetting.Value : "192.168.0.1";
                 ipPort = customSettings.IpPortPrinterStringSetting.Value;
-                // EthernetOn is static and is set only to true, never reset in the shown code.
-                // After one Ethernet configuration, a later instance configured for serial still
-                // takes the Ethernet branches in the constructor.
+                // EthernetOn is static, so every load sets it for the transport it chooses.
                 EthernetOn = true;
             }
             else
             {
                 ComPort = customSettings.ComPortPrinterStringSetting != null ? customSettings.ComPortPrinterStringSetting.Value : "COM3";
+                EthernetOn = false;
                 // The serial speed is fixed and not read from settings.
                 BaudRate = 57600;
             }
