@@ -75,8 +75,10 @@ namespace Brarovo.Front.Api.PrinterCustom.Tests
             var register = Register("COM103");
             var view = new View();
 
-            register.DoOpenSession(new OpenSessionTask(), Cashier, view);
+            var tape = Tape(() => register.DoOpenSession(new OpenSessionTask(), Cashier, view));
 
+            Assert.Contains("ОТЧЁТ ОБ ОТКРЫТИИ СМЕНЫ", tape);
+            Assert.Contains("Кассир: Иванова 500100732259", tape);
             Assert.Equal(1, register.GetCashRegisterStatus(new GetCashRegisterStatusTask()).SessionStatus);
             Assert.Contains("Открываем день...", view.Messages);
             register.DoOpenSession(new OpenSessionTask(), Cashier, view);
@@ -201,14 +203,16 @@ namespace Brarovo.Front.Api.PrinterCustom.Tests
         public void Ffd11Correction()
         {
             var register = Open("COM113");
-            var sale = Sale("Кофе", 100m, 1m);
-            sale.Ffd12 = new ChequeSaleFfd12();
-            var task = Fill(new Ffd11CorrectionTask { DocumentDate = DateTime.Today, DocumentNumber = "7", CorrectionReason = CorrectionReason.SelfEmployed }, 100m, sale);
+            var plain = Sale("Кофе", 100m, 1m);
+            plain.Ffd12 = new ChequeSaleFfd12();
+            var marked = Sale("Сигареты", 50m, 1m, sum: 100m);
+            marked.Ffd12 = new ChequeSaleFfd12 { MarkingCode = "###2000:0104601234567890215AbCdEfGhIjKl|||1023:2" };
+            var task = Fill(new Ffd11CorrectionTask { DocumentDate = DateTime.Today, DocumentNumber = "7", CorrectionReason = CorrectionReason.SelfEmployed }, 200m, plain, marked);
 
-            var result = register.DoFfd11Correction(task, Cashier, Screen);
+            var tape = Tape(() => Assert.True(register.DoFfd11Correction(task, Cashier, Screen).Success));
 
-            Assert.True(result.Success);
-            Assert.Equal(100m, result.CashSum);
+            Assert.Contains("ЧЕК КОРРЕКЦИИ", tape);
+            Assert.Equal(200m, register.GetCashRegisterData().CashSum);
         }
 
         [Fact]

@@ -75,19 +75,26 @@ namespace Brarovo.Front.Api.PrinterCustom.Tests
             Assert.Contains("AddressOfBuyer: guest@example.com", tape);
         }
 
-        [Fact]
-        public void ALineWhoseSumDoesNotDivideIsSplitSoTheTotalMatches()
+        [Theory]
+        [InlineData("COM301", "1.05", false, false)]
+        [InlineData("COM302", "1.2", true, false)]
+        [InlineData("COM303", "1.2", true, true)]
+        public void ALineWhoseSumDoesNotDivideIsSplitSoTheTotalMatches(string port, string ffd, bool ffd12Data, bool marked)
         {
-            var register = Open("COM301");
-            var result = register.DoCheque(Cheque(100m, Sale("Пирожное", 33.333m, 3m, sum: 100m)), Screen, null, null);
+            var register = Open(port, ffd);
+            var sale = Sale("Пирожное", 33.333m, 3m, sum: 100m);
+            sale.Ffd12 = ffd12Data ? new ChequeSaleFfd12 { MarkingCode = marked ? "0104601234567890215AbCdEfGhIjKl" : null } : null;
 
-            Assert.Equal(100m, result.TotalIncomeSum);
+            var tape = Tape(() => Assert.Equal(100m, register.DoCheque(Cheque(100m, sale), Screen, null, null).TotalIncomeSum));
+
+            Assert.Contains("1 x 33.34 = 33.34", tape);
+            Assert.Contains("2 x 33.33 = 66.66", tape);
         }
 
         [Fact]
         public void AnItemMarkupWinsOverItsDiscount()
         {
-            var register = Open("COM302");
+            var register = Open("COM304");
             var sale = Sale("Торт", 100m, 1m, sum: 105m);
             sale.IncreaseSum = 5m;
             sale.DiscountSum = 10m;
@@ -133,15 +140,17 @@ namespace Brarovo.Front.Api.PrinterCustom.Tests
         {
             var register = Open("COM321", ffd: "1.2");
             var plain = Sale("Вода", 50m, 2m);
-            var marked = Sale("Сигареты", 200m, 1m);
+            var marked = Sale("Сигареты", 200m, 1m, sum: 400m);
             marked.Ffd12 = new ChequeSaleFfd12 { MarkingCode = "###2000:0104601234567890215AbCdEfGhIjKl|||1023:2" };
             var noCode = Sale("Хлеб", 30m, 1m);
             noCode.Ffd12 = new ChequeSaleFfd12();
+            var plainCode = Sale("Молоко", 70m, 1m);
+            plainCode.Ffd12 = new ChequeSaleFfd12 { MarkingCode = "0104601234567890215MlKo" };
 
-            var result = register.DoCheque(Cheque(530m, plain, marked, noCode), Screen, null, null);
+            var result = register.DoCheque(Cheque(600m, plain, marked, noCode, plainCode), Screen, null, null);
 
             Assert.True(result.Success);
-            Assert.Equal(530m, result.TotalIncomeSum);
+            Assert.Equal(600m, result.TotalIncomeSum);
         }
 
         [Fact]
@@ -184,7 +193,8 @@ namespace Brarovo.Front.Api.PrinterCustom.Tests
         [Fact]
         public void StartEndsStoppedWhenThePrinterCannotBeReached()
         {
-            Assert.Equal(State.Stopped, Register("COM324", password: "123456").GetDeviceInfo().State);
+            var log = Output(() => Assert.Equal(State.Stopped, Register("COM324", password: "123456").GetDeviceInfo().State));
+            Assert.Contains("Код ошибки : 117", log);
             Assert.Equal(State.Stopped, Register("").GetDeviceInfo().State);
 
             var ethernet = Settings("COM325");

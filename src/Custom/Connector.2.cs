@@ -425,9 +425,9 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
 
 
 								fractionalUnitWeight = goods.Ffd12.Unit;
-								// Quantity goes in thousandths, so 1.5 kg becomes 1500. A tag 1023
-								// that parses as a number replaces it, scaled the same way.
-								long unitFractionalVRU = (long)(goods.Amount.Value * Amount1000);
+								// The split-off unit goes as quantity 1 (1000 in thousandths). A tag
+								// 1023 that parses as a number replaces it, scaled the same way.
+								long unitFractionalVRU = (long)(qty * Amount1000);
 
 
 								if (!string.IsNullOrEmpty(generaltag2108))
@@ -458,7 +458,7 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
 									paymentSubject,
 									specailPositionIndex,
 									unitFractionalVRU,
-									(long) (goods.Price * Amount100 * fractionalPart),
+									(long) (newPriceForLastItem * Amount100 * fractionalPart),
 									0,
 									taxId,
 									goods.Name,
@@ -502,10 +502,9 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
 							}
 							else
 							{
-								// An unmarked split-off unit still takes its quantity from Amount,
-								// which is already decremented. This matches the ordinary unmarked
-								// line apart from the price, which comes from the last-item price.
-								long unitVRU = (long)(goods.Amount.Value * Amount1000);
+								// An unmarked split-off unit goes as quantity 1 at the last-item
+								// price, like the FFD 1.05 branch above.
+								long unitVRU = (long)(qty * Amount1000);
 								if (!string.IsNullOrEmpty(generaltag1023) && double.TryParse(generaltag1023, NumberStyles.Any, CultureInfo.InvariantCulture, out double tag1023intmp))
 								{
 									unitVRU = (long)(tag1023intmp * 1000);

@@ -342,9 +342,8 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
                     {
                         PluginContext.Log.Info("Device : Проверьте пароль кассира на принтере");
                     }
-                    // The exception is built from openResult, which reported success, not from the
-                    // failed printerInfoResponse. The connection is left open when this throws.
-                    throw new CustomException(openResult, true);
+                    // The connection is left open when this throws.
+                    throw new CustomException(printerInfoResponse, true);
                 }
                 PluginContext.Log.Info($"Device: {deviceName} open device result code: {openResult.ErrorCode} {openResult.ErrorDescription} ");
             }
