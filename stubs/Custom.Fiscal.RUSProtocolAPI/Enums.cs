@@ -1,5 +1,5 @@
 // Stand-in for the Custom printer's protocol library (simulated printer), not the real library.
-// Enumerations the plugin names; only the members it uses (plus a few payment subjects for the config).
+// Enumerations the plugin names; only the members it and its configuration use.
 namespace Custom.Fiscal.RUSProtocolAPI.Enums
 {
     public enum ComunicationTypeEnum
@@ -59,18 +59,14 @@ namespace Custom.Fiscal.RUSProtocolAPI.Enums
         CreditRepayment
     }
 
-    /// <summary>Payment subject; the plugin's category config maps to these by name.</summary>
+    /// <summary>Payment subject; the plugin's category config (src/App.config) maps to these by name.</summary>
     public enum PaymentSubjectEnum
     {
         None,
         GoodsInFull,
         ExciseGoods,
         Work,
-        Service,
-        Payment,
-        AgencyFee,
-        Composite,
-        Other
+        Service
     }
 
     public enum CodeOfGoodsEnum
