@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
@@ -8,7 +7,6 @@ using Brarovo.Front.Api.Data.Device.Results;
 using Brarovo.Front.Api.Data.Device.Settings;
 using Brarovo.Front.Api.Data.Device.Tasks;
 using Brarovo.Front.Api.Devices;
-using Brarovo.Front.Api.Exceptions;
 using Xunit;
 using static Brarovo.Front.Api.PrinterCustom.Tests.Host;
 
@@ -92,12 +90,15 @@ namespace Brarovo.Front.Api.PrinterCustom.Tests
             var sale = Sale("Кофе", 150m, 2m, sum: 290m);
             sale.DiscountSum = 10m;
 
+            var before = register.GetCashRegisterData();
+
             var result = register.DoCheque(Cheque(300m, sale), Screen, null, null);
 
             Assert.True(result.Success);
             Assert.Equal(290m, result.CashSum);
             Assert.Equal(290m, result.TotalIncomeSum);
-            Assert.Equal(1, register.GetCashRegisterStatus(new GetCashRegisterStatusTask()).OfdBufferedDocuments - 1);
+            Assert.Equal(int.Parse(before.DocumentNumber) + 1, int.Parse(result.DocumentNumber));
+            Assert.NotEqual(before.FiscalSign, result.FiscalSign);
         }
 
         [Fact]
