@@ -30,11 +30,16 @@ namespace Brarovo.Front.Api.PrinterCustom.Tests
         public static CashRegisterSettings Settings(string comPort, string password = Password, string ffd = "1.05")
         {
             var settings = (CashRegisterSettings)new CustomCashRegisterFactory().DefaultDeviceSettings;
-            settings.Settings = settings.Settings.Select(setting =>
-                setting.Name == "ComPortPrinterStringSetting" ? new DeviceStringSetting { Name = setting.Name, Value = comPort } :
-                setting.Name == "PasswordAdminStringSetting" ? new DeviceStringSetting { Name = setting.Name, Value = password } :
-                setting).ToList();
             settings.OfdProtocolVersion.Values.ForEach(value => value.IsDefault = value.Name == ffd);
+            return Replace(settings,
+                new DeviceStringSetting { Name = "ComPortPrinterStringSetting", Value = comPort },
+                new DeviceStringSetting { Name = "PasswordAdminStringSetting", Value = password });
+        }
+
+        /// <summary>The settings with the named entries replaced; the shared default entries stay untouched.</summary>
+        public static CashRegisterSettings Replace(CashRegisterSettings settings, params DeviceSetting[] replacements)
+        {
+            settings.Settings = settings.Settings.Select(setting => replacements.FirstOrDefault(replacement => replacement.Name == setting.Name) ?? setting).ToList();
             return settings;
         }
 

@@ -197,11 +197,9 @@ namespace Brarovo.Front.Api.PrinterCustom.Tests
             Assert.Contains("Код ошибки : 117", log);
             Assert.Equal(State.Stopped, Register("").GetDeviceInfo().State);
 
-            var ethernet = Settings("COM325");
-            ethernet.Settings = ethernet.Settings.Select(setting =>
-                setting.Name == "EthernetEnableBooleanSetting" ? new DeviceBooleanSetting { Name = setting.Name, Value = true } :
-                setting.Name == "IpAddressPrinterStringSetting" ? new DeviceStringSetting { Name = setting.Name, Value = "127.0.0.1" } :
-                setting).ToList();
+            var ethernet = Replace(Settings("COM325"),
+                new DeviceBooleanSetting { Name = "EthernetEnableBooleanSetting", Value = true },
+                new DeviceStringSetting { Name = "IpAddressPrinterStringSetting", Value = "127.0.0.1" });
             var overEthernet = new CustomCashRegisterFactory().Create(Guid.NewGuid(), ethernet);
             overEthernet.Start();
             Assert.Equal(State.Started, overEthernet.GetDeviceInfo().State);
