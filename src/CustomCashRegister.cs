@@ -327,6 +327,7 @@ namespace Brarovo.Front.Api.PrinterCustom
         /// <returns>Статус устройства.</returns>
         public CashRegisterStatus GetCashRegisterStatus(GetCashRegisterStatusTask task)
         {
+            this.CheckStarted();
             return customWorker.GetCustomCashRegisterStatus();
         }
 
@@ -392,8 +393,8 @@ namespace Brarovo.Front.Api.PrinterCustom
         /// <returns> Результат открытия смены.</returns>
         public CashRegisterResult DoOpenSession(OpenSessionTask task, IUser cashier, IViewManager viewManager)
         {
-            // When the device is not Started nothing is sent, and the same empty result is
-            // returned.
+            // A device that is not Started throws DeviceNotStartedException; nothing is sent.
+            this.CheckStarted();
             if (state.Equals(Front.Api.Data.Device.State.Started))
             {
                 int status = 0;
@@ -421,6 +422,7 @@ namespace Brarovo.Front.Api.PrinterCustom
         /// <returns> Результат внесения денег в кссу. </returns>
         public CashRegisterResult DoPayIn(PayInTask task, IUser cashier, IViewManager viewManager)
         {
+            this.CheckStarted();
             // Same document-clearing step as in DoZReport.
             int status = 0 ;
             customWorker.GetFiscalChequeStatus(out status);
@@ -447,6 +449,7 @@ namespace Brarovo.Front.Api.PrinterCustom
         /// <returns> Результат выемки денег из кассы.</returns>
         public CashRegisterResult DoPayOut(PayOutTask task, IUser cashier, IViewManager viewManager)
         {
+            this.CheckStarted();
             // Same document-clearing step as in DoZReport.
             int status = 0;
             customWorker.GetFiscalChequeStatus(out status);
@@ -471,6 +474,7 @@ namespace Brarovo.Front.Api.PrinterCustom
         /// <param name="viewManager">Менеджер показа диалогов оператору.</param>
         public void OpenDrawer(IUser cashier, IViewManager viewManager)
         {
+            this.CheckStarted();
             var res = customWorker.OpenCashDrawerCommand(cashier.Name, cashier.TaxpayerId);
             PluginContext.Log.Info(
                     $"{MethodBase.GetCurrentMethod().Name}: '{DeviceName} ({DeviceId})'. Open drawer - {res}.");
@@ -657,7 +661,7 @@ namespace Brarovo.Front.Api.PrinterCustom
             // The goods code is MDLPTobacco for every item checked here; the 255, zero and
             // single-space arguments are fixed values, not taken from the task.
             var res = this.customWorker.CheckMKCommand(password, true, CodeOfGoodsEnum.MDLPTobacco,
-                isFractionalAmount, (int) task.ChequeSale.Amount * 1000,
+                isFractionalAmount, (long) (task.ChequeSale.Amount * 1000),
                 255, task.ChequeSale.Ffd12.MarkingCode.Length,
                 task.ChequeSale.Ffd12.MarkingCode, 255,
                 255, 255, false, false, " ", false, 255, unitKoefNumerator, unitKoefDenominator, task.ChequeSale.Ffd12.Unit,

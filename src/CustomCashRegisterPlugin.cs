@@ -21,6 +21,7 @@ namespace Brarovo.Front.Api.PrinterCustom
 
         public void Dispose()
         {
+            AppDomain.CurrentDomain.AssemblyResolve -= this.CurrentDomain_AssemblyResolve;
             if (this.subscriptions != null)
             {
                 foreach (var v in subscriptions)
@@ -37,8 +38,9 @@ namespace Brarovo.Front.Api.PrinterCustom
 
         public void LoadSuff(string _assemblyFile)
         {
-            // The resolver is attached before LoadFrom, so references to this assembly made while
-            // loading resolve to the copy already in memory.
+            // The resolver is attached once, before LoadFrom, so references to this assembly made
+            // while loading resolve to the copy already in memory; Dispose detaches it.
+            AppDomain.CurrentDomain.AssemblyResolve -= this.CurrentDomain_AssemblyResolve;
             AppDomain.CurrentDomain.AssemblyResolve += this.CurrentDomain_AssemblyResolve;
             Assembly.LoadFrom(_assemblyFile);
         }

@@ -229,6 +229,10 @@ namespace Brarovo.Front.Api.PrinterCustom.Tests
 
             Assert.NotEqual(passed.OnlineValidateResult, failed.OnlineValidateResult);
             Assert.False(passed.IsOnlineValidationError);
+
+            sale.Amount = 0.5m;
+            sale.Ffd12.MarkingCode = "0104601234567890215AbCdEfGhIjKl";
+            Assert.Equal(passed.OnlineValidateResult, register.CheckFfd12Marking(new CheckFfd12MarkingTask { ChequeSale = sale }, Cashier).OnlineValidateResult);
         }
 
         [Fact]

@@ -174,7 +174,7 @@ namespace Custom.Fiscal.RUSProtocolAPI
         public APIBaseResponse MCConfirmationForMC(string operatorPassword, MCConfirmationEnum confirmation)
             => Run<APIBaseResponse>(operatorPassword, (p, r) => p.ConfirmMarking(confirmation));
 
-        /// <summary>Local check of a marking code: "01" + 14-digit GTIN + "21" + serial passes, else 2083.</summary>
+        /// <summary>Local check of a marking code: "01" + 14-digit GTIN + "21" + serial passes, else 2083; no quantity is 105.</summary>
         public APICheckMKResponse CheckMK(string operatorPassword, bool hasCodeOfGoods1, CodeOfGoodsEnum goodsType, bool subdividedKMGoods_tag1291,
             long quantity, int KMCodeType_tag2100, int KMCodeLength, string KMCode_tag2000, int CodeField91Position, int CodeField92Position,
             int CodeType_tag13XX, bool withoutOISM, bool hasMKID_tag2101, string MKID_tag2101, bool hasPlaningStatus_tag2003,
@@ -184,6 +184,7 @@ namespace Custom.Fiscal.RUSProtocolAPI
         {
             return Run<APICheckMKResponse>(operatorPassword, (p, r) =>
             {
+                if (quantity <= 0) return Errors.BadParameters;
                 bool passed = SimulatedPrinter.MarkingCodePasses(KMCode_tag2000);
                 r.AdditionalErrorReason = passed ? 0 : 1;
                 r.KMCodeType_2100 = passed ? 1 : 0;
