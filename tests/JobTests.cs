@@ -138,6 +138,9 @@ namespace Brarovo.Front.Api.PrinterCustom.Tests
 
             Assert.Equal(100m, register.DoPayIn(new PayInTask { Sum = 100m }, Cashier, Screen).CashSum);
             Assert.Equal(60m, register.DoPayOut(new PayOutTask { Sum = 40m }, Cashier, Screen).CashSum);
+
+            var tape = Tape(() => register.DoPayIn(new PayInTask { Sum = 10m }, new User("Петров", "7701234567"), Screen));
+            Assert.Contains("Кассир: Петров 7701234567", tape);
         }
 
         [Fact]
@@ -205,7 +208,6 @@ namespace Brarovo.Front.Api.PrinterCustom.Tests
         {
             var register = Open("COM113");
             var plain = Sale("Кофе", 100m, 1m);
-            plain.Ffd12 = new ChequeSaleFfd12();
             var marked = Sale("Сигареты", 50m, 1m, sum: 100m);
             marked.Ffd12 = new ChequeSaleFfd12 { MarkingCode = "###2000:0104601234567890215AbCdEfGhIjKl|||1023:2" };
             var task = Fill(new Ffd11CorrectionTask { DocumentDate = DateTime.Today, DocumentNumber = "7", CorrectionReason = CorrectionReason.SelfEmployed }, 200m, plain, marked);
@@ -213,6 +215,7 @@ namespace Brarovo.Front.Api.PrinterCustom.Tests
             var tape = Tape(() => Assert.True(register.DoFfd11Correction(task, Cashier, Screen).Success));
 
             Assert.Contains("ЧЕК КОРРЕКЦИИ", tape);
+            Assert.DoesNotContain("не прошёл проверку", tape);
             Assert.Equal(200m, register.GetCashRegisterData().CashSum);
         }
 

@@ -79,6 +79,7 @@ namespace Brarovo.Front.Api.PrinterCustom.Tests
         [InlineData("COM301", "1.05", false, false)]
         [InlineData("COM302", "1.2", true, false)]
         [InlineData("COM303", "1.2", true, true)]
+        [InlineData("COM305", "1.2", false, false)]
         public void ALineWhoseSumDoesNotDivideIsSplitSoTheTotalMatches(string port, string ffd, bool ffd12Data, bool marked)
         {
             var register = Open(port, ffd);

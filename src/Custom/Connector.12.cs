@@ -22,9 +22,9 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
         /// <returns></returns>
         public CashRegisterResult DepositCommand(decimal sum, IUser cashier)
             {
-            // The taxpayer id read here is not passed on; the deposit is always made under the
-            // admin password.
-            GetActiveUserData(cashier.Name, out string cashierTaxpayerId);
+            // The cashier and taxpayer id are written to operator row 2 first, so the deposit
+            // carries this cashier; it is made under the admin password.
+            WriteActiveUserDataCommand(cashier.Name, cashier.TaxpayerId);
             // The sum is sent in kopecks and the cast truncates, so 12.345 becomes 1234. Any
             // nonzero error code throws.
             var response = printerCustomAPI.Deposit(PasswordAdmin, (long)(sum * 100));

@@ -198,7 +198,7 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
                     PluginContext.Log.Info(MethodBase.GetCurrentMethod().Name + " :: Печать нефискального документа.");
                 PrintNonFiscalData(text);
 
-                CloseNonFiscalDocumentCommand();
+                CloseNonFiscalDocumentCommand(false);
                 return;
             }
 

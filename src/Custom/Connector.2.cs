@@ -357,9 +357,9 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
 							bool isFSTaggIntag89 = false;
 							int fractionalPart = 1;
 							bool fs1212 = false;
-							// goods.Ffd12 is dereferenced here without the null check that the
-							// regular branch has.
-							if (!string.IsNullOrEmpty(goods.Ffd12.MarkingCode))
+							// Without FFD 1.2 data the unit goes as unmarked with unit 0, as in
+							// the regular branch.
+							if (!string.IsNullOrEmpty(goods.Ffd12?.MarkingCode))
 							{ 
 								// Найдено "###"
 								if (goods.Ffd12.MarkingCode.Contains("###"))
@@ -367,10 +367,12 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
 									GetMarkingDataExtension.MKData mKData = GetMarkingDataExtension.GetMarkingData(goods.Ffd12.MarkingCode);
 									markingCodeN = mKData.tag2000;
 									PluginContext.Log.InfoFormat($"Tag 2000: [" + markingCodeN + "]");
-									// In this branch the tag-622 flag is set for any tagged code.
-									// The regular branch sets it only when the code starts with
-									// "###2000".
-									isFSTaggIntag622 = true;
+									// The tag-622 flag is set only when the tagged data begins
+									// with tag 2000, as in the regular branch.
+									if (goods.Ffd12.MarkingCode.StartsWith("###2000"))
+									{
+										isFSTaggIntag622 = true;
+									}
 									generaltag2108 = mKData.tag2108;
 									PluginContext.Log.InfoFormat($"Tag 2108: [" + generaltag2108 + "]");
 									generaltag1023 = mKData.tag1023;
@@ -550,7 +552,7 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
 									255, // Секция Код (только формат bar) = не требуется 
 									255, // Предыдущий штрих код(только формат bar) = не требуется 
 									true, //fraction -> Дробь в количестве =Да
-									goods.Ffd12.Unit,
+									goods.Ffd12?.Unit ?? 0,
 									1,
 									1,
 									"",

@@ -308,8 +308,8 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
             PluginContext.Log.Warn($"Attempt to patch item {printRecItemClass.text} with quantity {printRecItemClass.quantity} and amount {printRecItemClass.amount}");
 
 
-            // The copy is taken before the reversal so the retry works from the same item data
-            // that was just removed from the register.
+            // The copy is taken before the reversal; it is written back after it, and the retry
+            // works from the same item data.
             PrintRecItemClass newPrintRecItemClass = printRecItemClass.ShallowCopy();
 
             APIEntryReverseResponse resultEntryRev =
@@ -324,6 +324,7 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
 
             if(DebugMode > 2)
             PluginContext.Log.Warn($"Write item {newPrintRecItemClass.text} with quantity {newPrintRecItemClass.quantity} and new  amount {newPrintRecItemClass.amount}");
+            PrintRecItemCommand(newPrintRecItemClass);
 
             // Zero means the register subtotal now equals the order sum in kopecks; any other
             // value triggers another attempt with the copied item.
@@ -454,17 +455,12 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
             }
 
             // Error 3501 means the cancellation was refused because marking codes are pending. The
-            // codes are reset and the cancellation is then reported as successful without a second
-            // cancel call.
+            // codes are reset and the cancellation is sent again.
             if (cancelResult.ErrorCode.Equals(3501))
             {
                 // Есть коды маркировки, их нужно сбросить
                 ConfirmMKCodeCommand(this.PasswordAdmin, MCConfirmationEnum.Reset); // MC_CONFIRMATION_RESET
-                if (DebugMode > 3)
-                {
-                    PluginContext.Log.Info(MethodBase.GetCurrentMethod().Name + " :: Закрыт открытый ранее чек из метода " + methodName + ".");
-                }
-                return true;
+                return ChequeCancelationCommand(woError, methodName);
             }
 
             if (DebugMode > 3)
@@ -530,9 +526,8 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
             {
                 PluginContext.Log.Warn($"Check closing error. The amount on the check exceeds the amount paid. Payment required: {Math.Abs(closeResult.ChangeAmount)}");
                 ChequeCancelationCommand(true, nameof(CloseFiscalChequeCommand));
-                // ChangeAmount is in kopecks. Integer division by 100 drops the kopeck part in the
-                // message.
-                throw new CustomException($"Сумма фискального чека больше чем оплаченная сумма. \n\rНеобходимо внести: {Math.Abs(closeResult.ChangeAmount/100)} руб.");
+                // ChangeAmount is in kopecks; the message shows rubles with the kopecks.
+                throw new CustomException($"Сумма фискального чека больше чем оплаченная сумма. \n\rНеобходимо внести: {Math.Abs(closeResult.ChangeAmount/100m)} руб.");
             }
             // Any other close error also cancels the receipt before the exception is raised.
             ChequeCancelationCommand(true, nameof(CloseFiscalChequeCommand));

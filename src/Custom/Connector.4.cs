@@ -65,9 +65,9 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
             {
                 PluginContext.Log.Warn(string.Format("Check closing error. The amount on the check exceeds the amount paid. Payment required: {0}", Math.Abs(result.ChangeAmount)));
                 ChequeCancelationCommand(woError: true, "CloseFiscalChequeCommand2");
-                // ChangeAmount / 100 is integer division on kopecks, so the ruble figure in the
-                // message drops the kopecks: -15050 is shown as 150.
-                throw new CustomException(string.Format("Сумма фискального чека больше чем оплаченная сумма. \n\rНеобходимо внести: {0} руб.", Math.Abs(result.ChangeAmount / 100)), "CloseFiscalChequeCommand2", "F:\\BuildAgent\\work\\4348d048327dc4e2\\Brarovo.Front.Api.CustomPlugin\\Custom\\Methods\\CustomCommands\\FiscalCommands\\CloseFiscalChequeCommand.cs", 155);
+                // ChangeAmount is in kopecks; the message shows rubles with the kopecks: -15050
+                // is shown as 150.5.
+                throw new CustomException(string.Format("Сумма фискального чека больше чем оплаченная сумма. \n\rНеобходимо внести: {0} руб.", Math.Abs(result.ChangeAmount / 100m)), "CloseFiscalChequeCommand2", "F:\\BuildAgent\\work\\4348d048327dc4e2\\Brarovo.Front.Api.CustomPlugin\\Custom\\Methods\\CustomCommands\\FiscalCommands\\CloseFiscalChequeCommand.cs", 155);
             }
             // Any other printer error also cancels the receipt before throwing, leaving the device
             // free for the next document.
@@ -249,14 +249,15 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
                                         taxId = -10;
                                     }
                                 }
-                                // The item is rejected before anything is printed for it, but the
-                                // correction document opened above stays open.
+                                // The item is rejected before anything is printed for it, and the
+                                // correction document opened above is cancelled.
                                 if (taxId.Equals(-10))
                                 {
+                                    ChequeCancelationCommand(woError: true, "CorrectionCommand");
                                     throw new DeviceException(-1000, "Ошибка при добавлении позиции в чек. Проверьте настройки налоговых категорий товара, систему налогообложения, версию ФФД");
                                 }
                                 GetMarkingDataExtension.MKData mKData = new GetMarkingDataExtension.MKData();
-                                if (sale.Ffd12.MarkingCode != null)
+                                if (sale.Ffd12?.MarkingCode != null)
                                 {
                                     string tag2000 = "";
                                     string tag2108 = "";
@@ -338,17 +339,17 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
                                     {
                                         documentDate = DateTime.ParseExact(tag1263, "dd.MM.yyyy", CultureInfo.InvariantCulture);
                                     }
-                                    // The declared code length is the full marking string,
-                                    // including any "###" separators.
-                                    PrintRecItemCommand(PasswordAdmin, receiptItemType, isLinked, true, false, false, false, PaymentWayEnum.FullPaymentAtTheTimeOfDelivery, PaymentSubjectEnum.GoodsInFull, "000", quantity, (long)(sale.Price.Value * priceMultiplier), 0L, taxId, linkedType, increaseTaxIndex, amountCheckDiscount, sale.Name, default(PaymentSubjectEnum).ToString(), CodeOfGoodsEnum.MarkedProductionFurs, "", "", "", false, 0, 0, 0L, true, isFractionalAmount, false, 255, sale.Ffd12.MarkingCode.Length, sale.Ffd12.MarkingCode, 255, 255, 255, true, measureUnit, numerator, denominator, "", documentDate, "", "", false, false);
+                                    // The code sent is tag 2000: the whole marking string, or
+                                    // its tag 2000 when it is split at "###".
+                                    PrintRecItemCommand(PasswordAdmin, receiptItemType, isLinked, true, false, false, false, PaymentWayEnum.FullPaymentAtTheTimeOfDelivery, PaymentSubjectEnum.GoodsInFull, "000", quantity, (long)(sale.Price.Value * priceMultiplier), 0L, taxId, linkedType, increaseTaxIndex, amountCheckDiscount, sale.Name, default(PaymentSubjectEnum).ToString(), CodeOfGoodsEnum.MarkedProductionFurs, "", "", "", false, 0, 0, 0L, true, isFractionalAmount, false, 255, tag2000.Length, tag2000, 255, 255, 255, true, measureUnit, numerator, denominator, "", documentDate, "", "", false, false);
                                 }
                                 else
                                 {
                                     long quantity = (long)(sale.Amount.Value * quantityMultiplier);
                                     long price = (long)(sale.Price.Value * priceMultiplier);
                                     // Unmarked items use a placeholder code "1" of length 1 and a
-                                    // 1/1 fraction.
-                                    PrintRecItemCommand(PasswordAdmin, receiptItemType, isLinked, true, false, false, false, PaymentWayEnum.FullPaymentAtTheTimeOfDelivery, PaymentSubjectEnum.GoodsInFull, "000", quantity, price, 0L, taxId, linkedType, increaseTaxIndex, amountCheckDiscount, sale.Name, default(PaymentSubjectEnum).ToString(), CodeOfGoodsEnum.GoodItself, "", "", "", false, 0, 0, 0L, true, false, false, 255, 1, "1", 255, 255, 255, true, sale.Ffd12.Unit, 1L, 1L, "", DateTime.Now, "", "", false, false);
+                                    // 1/1 fraction; without FFD 1.2 data the unit is 0.
+                                    PrintRecItemCommand(PasswordAdmin, receiptItemType, isLinked, true, false, false, false, PaymentWayEnum.FullPaymentAtTheTimeOfDelivery, PaymentSubjectEnum.GoodsInFull, "000", quantity, price, 0L, taxId, linkedType, increaseTaxIndex, amountCheckDiscount, sale.Name, default(PaymentSubjectEnum).ToString(), CodeOfGoodsEnum.GoodItself, "", "", "", false, 0, 0, 0L, true, false, false, 255, 1, "1", 255, 255, 255, true, sale.Ffd12?.Unit ?? 0, 1L, 1L, "", DateTime.Now, "", "", false, false);
                                 }
                             }
                         }

@@ -21,8 +21,8 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
         /// <returns></returns>
         public CashRegisterResult WithdrawalCommand(decimal sum, IUser cashier)
             {
-            // The taxpayer id read here goes unused. The withdrawal runs under the admin password.
-            GetActiveUserData(cashier.Name, out string cashierTaxpayerId);
+            // The cashier is written to operator row 2 first. The withdrawal runs under the admin password.
+            WriteActiveUserDataCommand(cashier.Name, cashier.TaxpayerId);
             // The sum is converted to kopecks with truncation, so 5.999 becomes 599.
             var response = printerCustomAPI.Withdrawal(PasswordAdmin, (long)(sum * 100));
             if (response.ErrorCode.Equals(0))

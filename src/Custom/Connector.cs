@@ -342,7 +342,8 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
                     {
                         PluginContext.Log.Info("Device : Проверьте пароль кассира на принтере");
                     }
-                    // The connection is left open when this throws.
+                    // The connection is closed before this throws.
+                    CloseConnection();
                     throw new CustomException(printerInfoResponse, true);
                 }
                 PluginContext.Log.Info($"Device: {deviceName} open device result code: {openResult.ErrorCode} {openResult.ErrorDescription} ");
@@ -493,8 +494,8 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
             var data = new Dictionary<string, string>();
             var document = new DirectIoResult();
 
-            // On failure this method throws, unlike GetTransferOFDStatus, which only logs. Both
-            // log only when DebugMode is above 3.
+            // On failure this method throws, as GetTransferOFDStatus does. Both log only when
+            // DebugMode is above 3.
             APIBaseResponse result = printerCustomAPI.RepeatDocument(PasswordAdmin, 0, 0, RepeatDocumentEnum.LastDocument);
 
             if (result.ErrorCode.Equals(0))
@@ -530,8 +531,8 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
             var data = new Dictionary<string, string>();
             var document = new DirectIoResult();
 
-            // Errors here are swallowed. The confirmation text is returned even when the
-            // exchange-status report was not printed.
+            // On failure this method throws, so the confirmation text is returned only when the
+            // exchange-status report was printed.
             APIBaseResponse result = printerCustomAPI.RepeatDocument(PasswordAdmin, 0, 0, RepeatDocumentEnum.SuOFDExchangeStatus);
 
             if (result.ErrorCode.Equals(0))
@@ -549,9 +550,10 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
                     PluginContext.Log.Error(
                         $"{MethodBase.GetCurrentMethod().Name} :: Печать статуса обмена с ОФД. {result.ErrorCode}, {result.ErrorDescription}.");
                 }
+
+                throw new CustomException(result, true);
             }
 
-            // This text claims the report was printed regardless of the result above.
             var doc = new XElement(
                 "doc",
                 new XElement("center", "Отчет обмена с ОФД напечатан"));

@@ -10,20 +10,20 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
     public sealed class CustomException : DeviceException
     {
         /// <summary>
-        /// For any code but 2083 this constructor never returns an instance. It logs and then
-        /// throws a DeviceException carrying the printer error code, so callers see
-        /// DeviceException. The caller attributes fill in method, file and line for the log entry.
+        /// This constructor never returns an instance. It logs and then throws a DeviceException
+        /// carrying the printer error code, so callers see DeviceException. The caller attributes
+        /// fill in method, file and line for the log entry.
         /// </summary>
         public CustomException(APIBaseResponse responseCode, bool writeLog = true, [CallerMemberName] string calledMethod = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0)
         {
             var error = GetResultByErrorCode(responseCode.ErrorCode);
             var message = new List<string>();
 
-            // Code 2083 ends construction here with no log entry and no exception.
+            // Code 2083 gets its detail lines from the marking-code check response below.
             switch (responseCode.ErrorCode)
             {
                 case 2083:
-                    return;
+                    break;
             }
 
             // Dispatch is by exact runtime type name. A subclass of a listed response type has a

@@ -423,7 +423,7 @@ namespace Custom.Fiscal.RUSProtocolAPI
             if (doc != DocKind.None) return Errors.DocumentOpen;
             if (!deposit && amount > Cash) return Errors.NotEnoughCash;
             Cash += deposit ? amount : -amount;
-            Print((deposit ? "ВНЕСЕНИЕ " : "ВЫПЛАТА ") + Money(amount) + ", в ящике " + Money(Cash));
+            Print(((deposit ? "ВНЕСЕНИЕ " : "ВЫПЛАТА ") + Money(amount) + ", в ящике " + Money(Cash) + "  Кассир: " + Operators[2].Description + " " + Operators[2].TinCashier).TrimEnd());
             return 0;
         }
 
