@@ -357,8 +357,8 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
 							bool isFSTaggIntag89 = false;
 							int fractionalPart = 1;
 							bool fs1212 = false;
-							// Without FFD 1.2 data the unit goes as unmarked with unit 0, as in
-							// the regular branch.
+							// A sale without FFD 1.2 data goes as unmarked with unit 0, as in the
+							// regular branch.
 							if (!string.IsNullOrEmpty(goods.Ffd12?.MarkingCode))
 							{ 
 								// Найдено "###"

@@ -21,7 +21,8 @@ namespace Brarovo.Front.Api.PrinterCustom.Custom
         /// <returns></returns>
         public CashRegisterResult WithdrawalCommand(decimal sum, IUser cashier)
             {
-            // The cashier is written to operator row 2 first. The withdrawal runs under the admin password.
+            // The cashier is written to operator row 2 first. The withdrawal runs under the admin
+            // password.
             WriteActiveUserDataCommand(cashier.Name, cashier.TaxpayerId);
             // The sum is converted to kopecks with truncation, so 5.999 becomes 599.
             var response = printerCustomAPI.Withdrawal(PasswordAdmin, (long)(sum * 100));
