@@ -125,6 +125,10 @@ namespace Custom.Fiscal.RUSProtocolAPI
 
         /// <summary>Operator table, rows 1-10 (row 0 unused).</summary>
         internal APIOperator[] Operators { get; } = new APIOperator[11];
+
+        /// <summary>The cashier of operator row 2, as documents print it.</summary>
+        private string CashierLine => ("Кассир: " + Operators[2].Description + " " + Operators[2].TinCashier).TrimEnd();
+
         internal APITkRow[] Header { get; set; } = new APITkRow[0];
 
         internal int ShiftStatus => !ShiftOpen ? 0 : DateTime.Now - shiftOpenedAt > TimeSpan.FromHours(24) ? 2 : 1;
@@ -423,7 +427,7 @@ namespace Custom.Fiscal.RUSProtocolAPI
             if (doc != DocKind.None) return Errors.DocumentOpen;
             if (!deposit && amount > Cash) return Errors.NotEnoughCash;
             Cash += deposit ? amount : -amount;
-            Print(((deposit ? "ВНЕСЕНИЕ " : "ВЫПЛАТА ") + Money(amount) + ", в ящике " + Money(Cash) + "  Кассир: " + Operators[2].Description + " " + Operators[2].TinCashier).TrimEnd());
+            Print((deposit ? "ВНЕСЕНИЕ " : "ВЫПЛАТА ") + Money(amount) + ", в ящике " + Money(Cash) + "  " + CashierLine);
             return 0;
         }
 
@@ -485,7 +489,7 @@ namespace Custom.Fiscal.RUSProtocolAPI
                 }
             }
             Print(title);
-            Print(("Смена №" + ShiftNumber + "  Кассир: " + Operators[2].Description + " " + Operators[2].TinCashier).TrimEnd());
+            Print("Смена №" + ShiftNumber + "  " + CashierLine);
         }
 
         /// <summary>Numbers and signs the document, leaves it unsent, and ends it.</summary>
